@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Fenrivia.UI
+{
+	public class WinMsgBox
+	{
+		[DllImport("User32.dll",CharSet=CharSet.Auto, EntryPoint="MessageBox")] 
+		public static extern int MsgBox(int hWnd, String text, 
+			String caption, UInt32 type);
+
+		[DllImport("User32.dll", CharSet=CharSet.Ansi, EntryPoint="MessageBoxW")] 
+		public static extern int MsgBox2(int hWnd, string text, 
+			string caption, uint type);
+
+		[DllImport("User32.DLL", CharSet = CharSet.Ansi, ExactSpelling = true, 
+			 EntryPoint="MessageBox")]
+		public static extern int MsgBox3(int hWnd, String text, 
+			String caption, UInt32 type);
+	}
+}
