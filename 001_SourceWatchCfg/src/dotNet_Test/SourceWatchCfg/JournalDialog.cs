@@ -253,18 +253,18 @@ namespace SourceWatchCfg
 				this.journal.SetEmailTemplate(template);
 			}
 
-			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Comment, this.notifyActionsCheckedListBox.GetItemChecked(0));
+			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Copy, this.notifyActionsCheckedListBox.GetItemChecked(0));
 			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Add, this.notifyActionsCheckedListBox.GetItemChecked(1));
-			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.CheckIn, this.notifyActionsCheckedListBox.GetItemChecked(2));
+			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Checkin, this.notifyActionsCheckedListBox.GetItemChecked(2));
 			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Create, this.notifyActionsCheckedListBox.GetItemChecked(3));
 			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Delete, this.notifyActionsCheckedListBox.GetItemChecked(4));
-			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.DeleteProject, this.notifyActionsCheckedListBox.GetItemChecked(5));
+			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Rollback, this.notifyActionsCheckedListBox.GetItemChecked(5));
 			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Destroy, this.notifyActionsCheckedListBox.GetItemChecked(6));
-			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.DestroyProject, this.notifyActionsCheckedListBox.GetItemChecked(7));
+			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Move, this.notifyActionsCheckedListBox.GetItemChecked(7));
 			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Label, this.notifyActionsCheckedListBox.GetItemChecked(8));
-			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.ProjectCloaked, this.notifyActionsCheckedListBox.GetItemChecked(9));
+			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Recover, this.notifyActionsCheckedListBox.GetItemChecked(9));
 			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Share, this.notifyActionsCheckedListBox.GetItemChecked(10));
-			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Unshare, this.notifyActionsCheckedListBox.GetItemChecked(11));
+			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Purge, this.notifyActionsCheckedListBox.GetItemChecked(11));
 			this.journal.SetNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Rename, this.notifyActionsCheckedListBox.GetItemChecked(12));
 			
 			this.Close();
@@ -290,18 +290,18 @@ namespace SourceWatchCfg
 
 		private void JournalDialog_Load(object sender, System.EventArgs e)
 		{
-			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Comment.ToString());
+			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Copy.ToString());
 			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Add.ToString());
-			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.CheckIn.ToString());
+			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Checkin.ToString());
 			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Create.ToString());
 			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Delete.ToString());
-			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.DeleteProject.ToString());
+			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Rollback.ToString());
 			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Destroy.ToString());
-			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.DestroyProject.ToString());
+			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Move.ToString());
 			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Label.ToString());
-			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.ProjectCloaked.ToString());
+			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Recover.ToString());
 			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Share.ToString());
-			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Unshare.ToString());
+			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Purge.ToString());
 			this.notifyActionsCheckedListBox.Items.Add(Fenrivia.SourceSafe.JournalEntryAction.Rename.ToString());
 
 			for(int i = 0; i < this.notifyActionsCheckedListBox.Items.Count; i++)
@@ -340,18 +340,18 @@ namespace SourceWatchCfg
 				}
 			}
 
-			this.notifyActionsCheckedListBox.SetItemChecked(0, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Comment));
+			this.notifyActionsCheckedListBox.SetItemChecked(0, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Copy));
 			this.notifyActionsCheckedListBox.SetItemChecked(1, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Add));
-			this.notifyActionsCheckedListBox.SetItemChecked(2, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.CheckIn));
+			this.notifyActionsCheckedListBox.SetItemChecked(2, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Checkin));
 			this.notifyActionsCheckedListBox.SetItemChecked(3, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Create));
 			this.notifyActionsCheckedListBox.SetItemChecked(4, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Delete));
-			this.notifyActionsCheckedListBox.SetItemChecked(5, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.DeleteProject));
+			this.notifyActionsCheckedListBox.SetItemChecked(5, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Rollback));
 			this.notifyActionsCheckedListBox.SetItemChecked(6, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Destroy));
-			this.notifyActionsCheckedListBox.SetItemChecked(7, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.DestroyProject));
+			this.notifyActionsCheckedListBox.SetItemChecked(7, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Move));
 			this.notifyActionsCheckedListBox.SetItemChecked(8, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Label));
-			this.notifyActionsCheckedListBox.SetItemChecked(9, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.ProjectCloaked));
+			this.notifyActionsCheckedListBox.SetItemChecked(9, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Recover));
 			this.notifyActionsCheckedListBox.SetItemChecked(10, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Share));
-			this.notifyActionsCheckedListBox.SetItemChecked(11, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Unshare));
+			this.notifyActionsCheckedListBox.SetItemChecked(11, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Purge));
 			this.notifyActionsCheckedListBox.SetItemChecked(12, this.journal.HasNotifyActions(Fenrivia.SourceSafe.JournalEntryAction.Rename));
 
 			this.updateButtons();
@@ -370,7 +370,6 @@ namespace SourceWatchCfg
 		private bool validate()
 		{
 			string fileName = this.fileNameTextBox.Text;
-			FileInfo finfo = new FileInfo(fileName);
 
 			if(fileName.Equals(""))
 			{
@@ -380,6 +379,8 @@ namespace SourceWatchCfg
                     Fenrivia.UI.WinMsgBox.MB_OK);
 				return false;
 			}
+
+			FileInfo finfo = new FileInfo(fileName);
 
 			if(!finfo.Exists)
 			{

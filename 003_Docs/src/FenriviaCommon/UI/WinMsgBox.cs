@@ -5,6 +5,8 @@ namespace Fenrivia.UI
 {
 	public class WinMsgBox
 	{
+		public const UInt32 MB_OK = 0;
+
 		[DllImport("User32.dll",CharSet=CharSet.Auto, EntryPoint="MessageBox")] 
 		public static extern int MsgBox(int hWnd, String text, 
 			String caption, UInt32 type);
