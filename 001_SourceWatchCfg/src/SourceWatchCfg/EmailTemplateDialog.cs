@@ -125,7 +125,6 @@ namespace SourceWatchCfg
 			// 
 			// okButton
 			// 
-			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.okButton.Location = new System.Drawing.Point(120, 288);
 			this.okButton.Name = "okButton";
 			this.okButton.TabIndex = 8;
@@ -169,16 +168,13 @@ namespace SourceWatchCfg
 		private void okButton_Click(object sender, System.EventArgs e)
 		{
 			if(!this.validate())
-			{
-				this.DialogResult = DialogResult.None;
 				return;
-			}
 
 			this.template.Name = this.nameTextBox.Text;
 			this.template.Sender = this.senderTextBox.Text;
 			this.template.Subject = this.subjectTextBox.Text;
 			this.template.Body = this.bodyTextBox.Text;
-			this.Close();
+			this.DialogResult = DialogResult.OK;
 		}
 
 		private bool validate()

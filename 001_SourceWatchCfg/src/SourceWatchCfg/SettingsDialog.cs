@@ -100,7 +100,6 @@ namespace SourceWatchCfg
 			// 
 			// okButton
 			// 
-			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.okButton.Location = new System.Drawing.Point(104, 120);
 			this.okButton.Name = "okButton";
 			this.okButton.TabIndex = 6;
@@ -144,15 +143,12 @@ namespace SourceWatchCfg
 		{
 			if(!EmailTemplateDialog.validateFields(this, ERROR_DIALOG_TITLE, new Label[] {label1, label2, label3},
 				new TextBox[] {mailServerTextBox, adminNameTextBox, adminEmailTextBox}))
-			{
-				this.DialogResult = DialogResult.None;
 				return;
-			}
 
 			this.config.MailServer = this.mailServerTextBox.Text;
 			this.config.AdminName = this.adminNameTextBox.Text;
 			this.config.AdminEmail = this.adminEmailTextBox.Text;
-			this.Close();
+			this.DialogResult = DialogResult.OK;
 		}
 	}
 }
