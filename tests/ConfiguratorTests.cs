@@ -115,7 +115,8 @@ public class ConfiguratorTests
 				Assert.Equal("dev@localhost", Get<ListBox>(d, "emailListBox").Items[0]);
 				CheckedListBox actions = Get<CheckedListBox>(d, "notifyActionsCheckedListBox");
 				Assert.Equal(Enum.GetNames(typeof(JournalEntryAction)).Length, actions.Items.Count);
-				Assert.Equal(new int[] { actions.Items.IndexOf("Add"), actions.Items.IndexOf("Checkin") }, new System.Collections.Generic.List<int>(new int[] { actions.CheckedIndices[0], actions.CheckedIndices[1] }).ToArray());
+				Assert.Equal(2, actions.CheckedIndices.Count);
+				Assert.Equal(new int[] { actions.Items.IndexOf("Add"), actions.Items.IndexOf("Checkin") }, new int[] { actions.CheckedIndices[0], actions.CheckedIndices[1] });
 				actions.SetItemChecked(actions.Items.IndexOf("Add"), false);
 				actions.SetItemChecked(actions.Items.IndexOf("Label"), true);
 				Click(d, "okButton");
