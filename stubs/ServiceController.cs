@@ -65,7 +65,6 @@ namespace System.ServiceProcess
 		public void Stop()
 		{
 			Signal("TERM");
-			File.Delete(pausedFileName);
 		}
 
 		public void Pause()
