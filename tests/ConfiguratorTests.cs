@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Fenrivia.SourceSafe;
+using Microsoft.Win32;
 using SourceWatchCfg;
 using Xunit;
 using static TestEnvironment;
@@ -53,6 +54,18 @@ public class ConfiguratorTests
 			Assert.True(Get<MenuItem>(app, "startServiceMenuItem").Enabled);
 			Assert.False(Get<MenuItem>(app, "stopServiceMenuItem").Enabled || Get<MenuItem>(app, "pauseServiceMenuItem").Enabled || Get<MenuItem>(app, "resumeServiceMenuItem").Enabled);
 		});
+
+		// Without the service installed it starts all the same, with no Service item to choose.
+		Registry.LocalMachine.DeleteSubKeyTree(SERVICE_KEY);
+		try
+		{
+			WithApp(app => {
+				Menu(app, "serviceMenuItem");
+				Assert.False(Get<MenuItem>(app, "startServiceMenuItem").Enabled || Get<MenuItem>(app, "stopServiceMenuItem").Enabled);
+				Assert.Equal(ini, Get<ListBox>(app, "journalsListBox").Items[0]);
+			});
+		}
+		finally { SetRegistry(SERVICE_KEY, "ImagePath", BinDir + "SourceWatch.exe"); }
 	}
 
 	[Fact]
@@ -101,6 +114,15 @@ public class ConfiguratorTests
 				Assert.Contains(c[2], TakeMessages());
 				Assert.Empty(Config(app).GetJournals());
 			}
+			WithDialog<JournalDialog>(() => Click(app, "addButton"), d => {
+				WithDialog<EmailRecipientDialog>(() => Click(d, "addButton"), r => {
+					Get<TextBox>(r, "emailTextBox").Text = " ";
+					Click(r, "okButton");
+					Assert.Contains("Please enter the Email Address.", TakeMessages());
+					Assert.True(r.Visible);
+				});
+				Assert.Empty(Get<ListBox>(d, "emailListBox").Items);
+			});
 		});
 	}
 

@@ -24,7 +24,8 @@ static class TestEnvironment
 	public static readonly string InstallDir = Path.Combine(Root, "install") + "/";
 	public static readonly string ConfigFile = InstallDir + "sourcewatch.xml";
 	public static readonly string BinDir = Path.GetDirectoryName(new Uri(typeof(TestEnvironment).Assembly.CodeBase).LocalPath) + "/";
-	const string SETTINGS_KEY = @"SOFTWARE\Fenrivia Software\SourceWatch";
+	public const string SETTINGS_KEY = @"SOFTWARE\Fenrivia Software\SourceWatch";
+	public const string SERVICE_KEY = @"SYSTEM\CurrentControlSet\Services\SourceWatch";
 	static readonly string MessageLog = Path.Combine(Root, "messages.log");
 	static readonly List<string> mails = new List<string>();
 	static StringBuilder mail;
@@ -39,7 +40,7 @@ static class TestEnvironment
 		Environment.SetEnvironmentVariable("PATH", Root + "/path:" + Environment.GetEnvironmentVariable("PATH"));
 		File.WriteAllText(Root + "/path/xmessage", "#!/bin/sh\necho \"$@\" >> \"$XMESSAGE_LOG\"\nexit ${XMESSAGE_ANSWER:-1}\n");
 		Process.Start("chmod", "+x " + Root + "/path/xmessage").WaitForExit();
-		SetRegistry(@"SYSTEM\CurrentControlSet\Services\SourceWatch", "ImagePath", BinDir + "SourceWatch.exe");
+		SetRegistry(SERVICE_KEY, "ImagePath", BinDir + "SourceWatch.exe");
 		SetRegistry(SETTINGS_KEY, "InstallDir", InstallDir);
 		StartMailServer();
 	}

@@ -56,7 +56,6 @@ namespace SourceWatchCfg
 			// 
 			// okButton
 			// 
-			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.okButton.Location = new System.Drawing.Point(96, 56);
 			this.okButton.Name = "okButton";
 			this.okButton.TabIndex = 2;
@@ -94,8 +93,11 @@ namespace SourceWatchCfg
 
 		private void okButton_Click(object sender, System.EventArgs e)
 		{
+			if(!EmailTemplateDialog.validateFields(this, this.Text, new Label[] {label1}, new TextBox[] {emailTextBox}))
+				return;
+
 			this.EmailAddress = this.emailTextBox.Text;
-			this.Close();
+			this.DialogResult = DialogResult.OK;
 		}
 	}
 }

@@ -601,8 +601,13 @@ namespace SourceWatchCfg
 
 		private void updateServiceMenu()
 		{
-			System.ServiceProcess.ServiceController ctrl = new System.ServiceProcess.ServiceController("SourceWatch");
-			System.ServiceProcess.ServiceControllerStatus status = ctrl.Status;
+			System.ServiceProcess.ServiceControllerStatus status = 0;
+			try {
+				System.ServiceProcess.ServiceController ctrl = new System.ServiceProcess.ServiceController("SourceWatch");
+				status = ctrl.Status;
+			} catch (Exception) {
+				// the service is not installed: no item applies
+			}
 			startServiceMenuItem.Enabled = (status == System.ServiceProcess.ServiceControllerStatus.Stopped);
 			stopServiceMenuItem.Enabled = (status == System.ServiceProcess.ServiceControllerStatus.Running);
 			pauseServiceMenuItem.Enabled = (status == System.ServiceProcess.ServiceControllerStatus.Running);
