@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Fenrivia.SourceSafe;
 using Xunit;
@@ -74,6 +75,44 @@ public class ServiceTests
 		Assert.Equal(new FileInfo(journal).Length, Get<SourceWatchConfig>(watcher, "Config").GetJournals()[0].Offset);
 		watcher.WatchJournals();
 		Assert.Empty(WaitForMail(from + 1, 1, 2));
+	}
+
+	[Fact]
+	public void ServiceLogsAWatcherItCannotMake()
+	{
+		ResetInstall();
+		SetRegistry(SETTINGS_KEY, "InstallDir", Root + "/missing/");
+		Environment.CurrentDirectory = Root;
+		try
+		{
+			SourceWatch.SourceWatch service = new SourceWatch.SourceWatch();
+			Assert.Null(service.Watcher);
+			service.Log.Dispose();
+			Assert.Contains("DirectoryNotFoundException", File.ReadAllText(Root + "/sourcewatch.log"));
+		}
+		finally { SetRegistry(SETTINGS_KEY, "InstallDir", InstallDir); }
+	}
+
+	[Fact]
+	public void ServiceStoppedWhilePausedLetsItsThreadGoOn()
+	{
+		ResetInstall();
+		SourceWatch.SourceWatch service = new SourceWatch.SourceWatch();
+		Call(service, "OnStart", new object[] { new string[0] });
+		Thread thread = Get<Thread>(service, "thread");
+		thread.IsBackground = true;
+		for (int i = 0; i < 100 && !service.Watcher.IsRunning; i++) Thread.Sleep(50);
+		Call(service, "OnPause", new object[0]);
+		Call(service, "OnStop", new object[0]);
+		System.Threading.ThreadState held = thread.ThreadState & (System.Threading.ThreadState.Suspended | System.Threading.ThreadState.SuspendRequested);
+		if (held != 0) thread.Resume();
+		Assert.Equal((System.Threading.ThreadState) 0, held);
+	}
+
+	// What the service host calls on a service.
+	static void Call(SourceWatch.SourceWatch service, string handler, object[] args)
+	{
+		typeof(SourceWatch.SourceWatch).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, args);
 	}
 
 	[Fact]

@@ -33,6 +33,7 @@ namespace SourceWatch
 			}
 			catch(Exception Ex)
 			{
+				Log = new Logger(LOG_FILE_NAME);
 				Log.LogException(Ex);
 			}
 
@@ -103,6 +104,8 @@ namespace SourceWatch
 		protected override void OnStop()
 		{
 			this.Watcher.IsRunning = false;
+			if ((this.thread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
+				this.thread.Resume();	// a paused thread would never see IsRunning, and may hold the log's lock
 			Log.Log("Stopping SourceWatcher service");
 			Log.Dispose();
 		}
