@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Reflection;
 using Fenrivia.SourceSafe;
 using Xunit;
 using static TestEnvironment;
@@ -110,6 +111,11 @@ public class JournalTests
 		Assert.Contains("From: <Admin@localhost>\nTo: <dev@localhost>\nSubject: Label by Admin\n", mail);
 		Assert.Contains("\nLabel v1.0 on 6/1/2003 3:45 PM\nComment: release, label v1.0\n  file $/proj/a.cs : 3\n  file $/proj/b.cs : 7\nEnd\n\nSourceWatch Free version has been brought to you by Fenrivia Software.", mail);
 		Assert.Contains("To: <qa@localhost>", WaitForMail(from, 2)[1]);
+
+		// Each file's line ends as the template's line does, the first line too.
+		MethodInfo getValue = typeof(JournalNotificationTemplate).GetMethod("GetValue", BindingFlags.NonPublic | BindingFlags.Instance);
+		Assert.Equal("$/proj/a.cs : 3 labeled\r\n$/proj/b.cs : 7 labeled\r\nEnd",
+			getValue.Invoke(Template(""), new object[] { "%files% labeled\r\nEnd", new Hashtable(), Group() }));
 	}
 
 	[Fact]

@@ -49,6 +49,8 @@ namespace Fenrivia.SourceSafe
 						journal.GetEmailTemplate().SendEmail(Config.MailServer, journal.GetEmailRecipients(), entryGroup, journal.GetNotifyActions());
 					}
 					journal.Offset = reader.GetFilePosition();
+				} catch (Exception e) {
+					Log.LogException(e);
 				} finally {
 					if (reader != null) reader.Close();
 				}

@@ -11,12 +11,12 @@ namespace Fenrivia.UI
 		public static extern int MsgBox(int hWnd, String text, 
 			String caption, UInt32 type);
 
-		[DllImport("User32.dll", CharSet=CharSet.Ansi, EntryPoint="MessageBoxW")] 
+		[DllImport("User32.dll", CharSet=CharSet.Unicode, EntryPoint="MessageBoxW")] 
 		public static extern int MsgBox2(int hWnd, string text, 
 			string caption, uint type);
 
 		[DllImport("User32.DLL", CharSet = CharSet.Ansi, ExactSpelling = true, 
-			 EntryPoint="MessageBox")]
+			 EntryPoint="MessageBoxA")]
 		public static extern int MsgBox3(int hWnd, String text, 
 			String caption, UInt32 type);
 	}

@@ -98,7 +98,7 @@ namespace Fenrivia.SourceSafe
 					try {
 						SmtpMail.Send(sender, recipient, subject, body);
 					} catch (System.Web.HttpException e) {
-						if (e.Message.IndexOf("Could not access 'CDO.Message' object") == -1)
+						if (e.Message.IndexOf("Could not access 'CDO.Message' object") == -1 || i == 2)
 							throw e;
 						System.Threading.Thread.Sleep(1000);
 						continue;
@@ -125,15 +125,15 @@ namespace Fenrivia.SourceSafe
 		private string GetValue(string template, Hashtable values, JournalEntryGroup entry) {
 			int filesStartIndex = -1;
 			if ((filesStartIndex=template.IndexOf("%files%"))!=-1 && !values.ContainsKey("%files%")) {
-				int endOfLineIndex = template.IndexOf("\r\n", filesStartIndex);
+				int endOfLineIndex = template.IndexOf("\n", filesStartIndex);
 				if (endOfLineIndex==-1)
 					endOfLineIndex = template.Length-1;
 				int startOfLineIndex = filesStartIndex;
-				while (startOfLineIndex != 0 && template[startOfLineIndex] != '\n') {
+				while (startOfLineIndex != -1 && template[startOfLineIndex] != '\n') {
 					startOfLineIndex--;
 				}
 				string origLine = template.Substring(startOfLineIndex+1, endOfLineIndex-startOfLineIndex);
-				template = template.Substring(0, startOfLineIndex+1)+"%files%"+(endOfLineIndex==template.Length-1 ? "" : template.Substring(endOfLineIndex));
+				template = template.Substring(0, startOfLineIndex+1)+"%files%"+(endOfLineIndex==template.Length-1 ? "" : template.Substring(endOfLineIndex+1));
 				StringWriter w = new StringWriter();
 				FileVersion[] files = entry.GetFiles();
 				foreach(FileVersion file in files) {
