@@ -24,44 +24,44 @@ namespace Fenrivia.SourceSafe
 		}
 
 		public static JournalEntry ReadNext(StreamReader reader) {
-			string action = reader.ReadLine();
-			if (action == null)
-				return null;
 			string fileName = reader.ReadLine();
+			if (fileName == null)
+				return null;
 			string version = reader.ReadLine();
 			string user = reader.ReadLine();
+			string action = reader.ReadLine();
 			string comment = null;
 			while (reader.Peek() != '\r' && reader.Peek() != -1) {
 				comment = comment + reader.ReadLine() + "\n";
 			}
-			if (user.StartsWith("Checked in"))
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Checkin, null);
-			else if (user.StartsWith("Rolled back"))
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Rollback, null);
-			else if (user.EndsWith("added"))
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Add, null);
-			else if (user.EndsWith("deleted"))
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Delete, null);
-			else if (user.EndsWith("created"))
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Create, null);
-			else if (user.EndsWith("destroyed"))
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Destroy, null);
-			else if (user.EndsWith("purged"))
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Purge, null);
-			else if (user.IndexOf(" renamed to ") !=-1)
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Rename, " renamed to ");
-			else if (user.IndexOf(" moved to ") !=-1)
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Move, " moved to $");
-			else if (user.StartsWith("Labeled"))
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Label, null);
-			else if (user.IndexOf(" shared from ") != -1) {
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Share, " shared from $");
-			} else if (user.EndsWith("recovered"))
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Recover, null);
-			else if (user.IndexOf(" copied from ") !=-1)
-				return Create(action, fileName, version, user, comment, JournalEntryAction.Copy, " copied from $");
+			if (action.StartsWith("Checked in"))
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Checkin, null);
+			else if (action.StartsWith("Rolled back"))
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Rollback, null);
+			else if (action.EndsWith("added"))
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Add, null);
+			else if (action.EndsWith("deleted"))
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Delete, null);
+			else if (action.EndsWith("created"))
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Create, null);
+			else if (action.EndsWith("destroyed"))
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Destroy, null);
+			else if (action.EndsWith("purged"))
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Purge, null);
+			else if (action.IndexOf(" renamed to ") !=-1)
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Rename, " renamed to ");
+			else if (action.IndexOf(" moved to ") !=-1)
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Move, " moved to $");
+			else if (action.StartsWith("Labeled"))
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Label, null);
+			else if (action.IndexOf(" shared from ") != -1) {
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Share, " shared from $");
+			} else if (action.EndsWith("recovered"))
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Recover, null);
+			else if (action.IndexOf(" copied from ") !=-1)
+				return Create(fileName, version, user, action, comment, JournalEntryAction.Copy, " copied from $");
 			else {
-				throw new ApplicationException("Processing of the journal has been unexpectedly halted by the following line: "+user);
+				throw new ApplicationException("Processing of the journal has been unexpectedly halted by the following line: "+action);
 			}
 		}
 
@@ -73,7 +73,6 @@ namespace Fenrivia.SourceSafe
 			if (action==JournalEntryAction.Checkin || action==JournalEntryAction.Rollback || action==JournalEntryAction.Label) {
 				fileName = line1;
 				if (action==JournalEntryAction.Label) {
-					line4.IndexOf("Labeled ");
 					label = line4.Substring(8);
 				}
 			} else if (action==JournalEntryAction.Add || action==JournalEntryAction.Delete || action==JournalEntryAction.Create
