@@ -96,7 +96,7 @@ namespace Fenrivia.SourceSafe
 
 			foreach (XmlNode journalNode in journalNodes)
 			{
-				string Filename = ((XmlElement) journalNode).GetAttribute("name");
+				string srcsafeIniFileName = ((XmlElement) journalNode).GetAttribute("name");
 				XmlNode offsetNode = journalNode.SelectSingleNode("offset/text()");
 				string offsetStr = offsetNode.InnerText;
 				long offset = Int64.Parse(offsetStr);
@@ -180,7 +180,7 @@ namespace Fenrivia.SourceSafe
 
 				JournalNotificationTemplate template = TemplateMgr.GetTemplate(templateName);
 
-				Journal journal = new Journal(Filename, offset, notifyEmails, template, actions);
+				Journal journal = new Journal(srcsafeIniFileName, offset, notifyEmails, template, actions);
 				Journals.Add(journal);
 
 				if (License == SourceWatchLicense.Free)

@@ -38,7 +38,7 @@ namespace Fenrivia.Utility
 				string line = null;
 				while ((line=reader.ReadLine())!=null)
 				{
-					if (line.StartsWith("Journal_File"))
+					if (line.StartsWith(keyName))
 					{
 						string[] vals = line.Split('=');
 						if (vals.Length != 2)

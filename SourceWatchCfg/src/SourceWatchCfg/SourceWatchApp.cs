@@ -574,7 +574,7 @@ namespace SourceWatchCfg
 
 		private void aboutMenuItem_Click(object sender, System.EventArgs e)
 		{
-			WinMsgBox.MsgBox(this.Handle.ToInt32(), Config.GetProductName() + "\n(c) 2003 Brightfield Labs", "Help About", 0x00);
+			WinMsgBox.MsgBox(this.Handle.ToInt32(), Config.GetProductName() + "\n(c) 2003 Brightfield Labs", "Help About", WinMsgBox.MB_OK);
 		}
 
 		private void startServiceMenuItem_Click(object sender, System.EventArgs e)
@@ -584,7 +584,7 @@ namespace SourceWatchCfg
 				ctrl.Start();
 				ctrl.Dispose();
 			} catch (Exception) {
-				WinMsgBox.MsgBox(this.Handle.ToInt32(), "An error occured starting the SourceWatch service", "Service Error", 0x00);
+				WinMsgBox.MsgBox(this.Handle.ToInt32(), "An error occured starting the SourceWatch service", "Service Error", WinMsgBox.MB_OK);
 			}
 		}
 
@@ -595,7 +595,7 @@ namespace SourceWatchCfg
 				ctrl.Stop();
 				ctrl.Dispose();
 			} catch (Exception) {
-				WinMsgBox.MsgBox(this.Handle.ToInt32(), "An error occured stopping the SourceWatch service", "Service Error", 0x00);
+				WinMsgBox.MsgBox(this.Handle.ToInt32(), "An error occured stopping the SourceWatch service", "Service Error", WinMsgBox.MB_OK);
 			}
 		}
 
@@ -626,7 +626,7 @@ namespace SourceWatchCfg
 				ctrl.Pause();
 				ctrl.Dispose();
 			} catch (Exception) {
-				WinMsgBox.MsgBox(this.Handle.ToInt32(), "An error occured pausing the SourceWatch service", "Service Error", 0x00);
+				WinMsgBox.MsgBox(this.Handle.ToInt32(), "An error occured pausing the SourceWatch service", "Service Error", WinMsgBox.MB_OK);
 			}
 		}
 
@@ -637,7 +637,7 @@ namespace SourceWatchCfg
 				ctrl.Continue();
 				ctrl.Dispose();
 			} catch (Exception) {
-				WinMsgBox.MsgBox(this.Handle.ToInt32(), "An error occured resuming the SourceWatch service", "Service Error", 0x00);
+				WinMsgBox.MsgBox(this.Handle.ToInt32(), "An error occured resuming the SourceWatch service", "Service Error", WinMsgBox.MB_OK);
 			}
 		}
 
