@@ -12,12 +12,12 @@ namespace Fenrivia.UI
 			String caption, UInt32 type);
 
 		[DllImport("User32.dll", CharSet=CharSet.Unicode, EntryPoint="MessageBoxW")] 
-		public static extern int MsgBox2(int hWnd, string text, 
+		public static extern int MsgBoxW(int hWnd, string text, 
 			string caption, uint type);
 
 		[DllImport("User32.DLL", CharSet = CharSet.Ansi, ExactSpelling = true, 
 			 EntryPoint="MessageBoxA")]
-		public static extern int MsgBox3(int hWnd, String text, 
+		public static extern int MsgBoxA(int hWnd, String text, 
 			String caption, UInt32 type);
 	}
 }

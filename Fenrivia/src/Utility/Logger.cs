@@ -28,11 +28,11 @@ namespace Fenrivia.Utility
 		private Stream logStream;
 		private const int BUFFER_SIZE = 4096;
 
-		private static byte[] LFBytes = new byte[] {13, 10};
+		private static byte[] CRLFBytes = new byte[] {13, 10};
 		private static byte[] InThreadBytes 
 			= ASCIIEncoding.ASCII.GetBytes( "T0x" );
 
-		private static byte[] _COLON_Bytes = new byte[] { 32, 58, 32 };
+		private static byte[] ColonBytes = new byte[] { 32, 58, 32 };
 
 		public Logger( string fileName )
 		{
@@ -73,9 +73,9 @@ namespace Fenrivia.Utility
 				logStream.Write( dtBytes, 0, dtBytes.Length );
 				logStream.Write( InThreadBytes, 0, InThreadBytes.Length );
 				logStream.Write( threadIdBytes, 0, threadIdBytes.Length );
-				logStream.Write(_COLON_Bytes,0,_COLON_Bytes.Length);
+				logStream.Write(ColonBytes,0,ColonBytes.Length);
 				logStream.Write( msgBytes, 0, msgBytes.Length );
-				logStream.Write( LFBytes, 0,LFBytes.Length );
+				logStream.Write( CRLFBytes, 0,CRLFBytes.Length );
                 logStream.Flush();
 			}
 		}

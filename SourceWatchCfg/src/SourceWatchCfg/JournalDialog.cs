@@ -26,7 +26,7 @@ namespace SourceWatchCfg
 		private System.Windows.Forms.Button deleteButton;
 		private Fenrivia.SourceSafe.SourceWatchConfig config;
 		private System.Windows.Forms.ListBox emailListBox;
-		private System.Windows.Forms.ComboBox emailTemplateListBox;
+		private System.Windows.Forms.ComboBox emailTemplateComboBox;
 		private System.Windows.Forms.Button testEmailButton;
 		private System.Windows.Forms.Label label5;
 		private System.Windows.Forms.CheckedListBox notifyActionsCheckedListBox;
@@ -60,7 +60,7 @@ namespace SourceWatchCfg
 			this.label3 = new System.Windows.Forms.Label();
 			this.emailListBox = new System.Windows.Forms.ListBox();
 			this.label4 = new System.Windows.Forms.Label();
-			this.emailTemplateListBox = new System.Windows.Forms.ComboBox();
+			this.emailTemplateComboBox = new System.Windows.Forms.ComboBox();
 			this.addButton = new System.Windows.Forms.Button();
 			this.deleteButton = new System.Windows.Forms.Button();
 			this.testEmailButton = new System.Windows.Forms.Button();
@@ -131,12 +131,12 @@ namespace SourceWatchCfg
 			this.label4.TabIndex = 9;
 			this.label4.Text = "Email Template:";
 			// 
-			// emailTemplateListBox
+			// emailTemplateComboBox
 			// 
-			this.emailTemplateListBox.Location = new System.Drawing.Point(120, 128);
-			this.emailTemplateListBox.Name = "emailTemplateListBox";
-			this.emailTemplateListBox.Size = new System.Drawing.Size(136, 21);
-			this.emailTemplateListBox.TabIndex = 10;
+			this.emailTemplateComboBox.Location = new System.Drawing.Point(120, 128);
+			this.emailTemplateComboBox.Name = "emailTemplateComboBox";
+			this.emailTemplateComboBox.Size = new System.Drawing.Size(136, 21);
+			this.emailTemplateComboBox.TabIndex = 10;
 			// 
 			// addButton
 			// 
@@ -191,7 +191,7 @@ namespace SourceWatchCfg
 																		  this.testEmailButton,
 																		  this.deleteButton,
 																		  this.addButton,
-																		  this.emailTemplateListBox,
+																		  this.emailTemplateComboBox,
 																		  this.label4,
 																		  this.emailListBox,
 																		  this.label3,
@@ -240,7 +240,7 @@ namespace SourceWatchCfg
 
 			string[] emailRecipients = new string[this.emailListBox.Items.Count];
 			this.emailListBox.Items.CopyTo(emailRecipients, 0);
-			JournalNotificationTemplate template = this.config.GetTemplate(this.emailTemplateListBox.Text);
+			JournalNotificationTemplate template = this.config.GetTemplate(this.emailTemplateComboBox.Text);
 			
 			if(this.journal == null)
 			{
@@ -313,11 +313,11 @@ namespace SourceWatchCfg
 			while(templates.MoveNext())
 			{
 				JournalNotificationTemplate template = (JournalNotificationTemplate) templates.Current;
-				this.emailTemplateListBox.Items.Add(template.Name);
+				this.emailTemplateComboBox.Items.Add(template.Name);
 			}
 			
-			if(this.emailTemplateListBox.SelectedIndex == -1)
-				this.emailTemplateListBox.SelectedIndex = 0;
+			if(this.emailTemplateComboBox.SelectedIndex == -1)
+				this.emailTemplateComboBox.SelectedIndex = 0;
 
 			if(this.journal == null)
 				return;
@@ -336,7 +336,7 @@ namespace SourceWatchCfg
 				JournalNotificationTemplate template = (JournalNotificationTemplate) templates.Current;
 				if(this.journal.GetEmailTemplate() != null && template.Name.Equals(this.journal.GetEmailTemplate().Name))
 				{
-					this.emailTemplateListBox.SelectedItem = template.Name;
+					this.emailTemplateComboBox.SelectedItem = template.Name;
 				}
 			}
 
@@ -436,7 +436,7 @@ namespace SourceWatchCfg
 			    string mailServer = this.config.MailServer;
 			    string[] recipients = new string[this.emailListBox.Items.Count];
 			    this.emailListBox.Items.CopyTo(recipients, 0);
-			    JournalNotificationTemplate template = this.config.GetTemplate(this.emailTemplateListBox.Text);
+			    JournalNotificationTemplate template = this.config.GetTemplate(this.emailTemplateComboBox.Text);
 
 			    template.SendEmail(mailServer, recipients, entries);
 			}

@@ -40,7 +40,7 @@ namespace SourceWatchCfg
 		private System.Windows.Forms.MenuItem startServiceMenuItem;
 		private System.Windows.Forms.MenuItem stopServiceMenuItem;
 		private System.Windows.Forms.MenuItem serviceMenuItem;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem serviceSeparatorMenuItem;
 		private System.Windows.Forms.MenuItem pauseServiceMenuItem;
 		private System.Windows.Forms.MenuItem resumeServiceMenuItem;
 		private System.Windows.Forms.MenuItem toolsMenuItem;
@@ -112,7 +112,7 @@ namespace SourceWatchCfg
 			this.serviceMenuItem = new System.Windows.Forms.MenuItem();
 			this.startServiceMenuItem = new System.Windows.Forms.MenuItem();
 			this.stopServiceMenuItem = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.serviceSeparatorMenuItem = new System.Windows.Forms.MenuItem();
 			this.pauseServiceMenuItem = new System.Windows.Forms.MenuItem();
 			this.resumeServiceMenuItem = new System.Windows.Forms.MenuItem();
 			this.toolsMenuItem = new System.Windows.Forms.MenuItem();
@@ -319,7 +319,7 @@ namespace SourceWatchCfg
 			this.serviceMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																							 this.startServiceMenuItem,
 																							 this.stopServiceMenuItem,
-																							 this.menuItem1,
+																							 this.serviceSeparatorMenuItem,
 																							 this.pauseServiceMenuItem,
 																							 this.resumeServiceMenuItem});
 			this.serviceMenuItem.Text = "&Service";
@@ -337,10 +337,10 @@ namespace SourceWatchCfg
 			this.stopServiceMenuItem.Text = "St&op";
 			this.stopServiceMenuItem.Click += new System.EventHandler(this.stopServiceMenuItem_Click);
 			// 
-			// menuItem1
+			// serviceSeparatorMenuItem
 			// 
-			this.menuItem1.Index = 2;
-			this.menuItem1.Text = "-";
+			this.serviceSeparatorMenuItem.Index = 2;
+			this.serviceSeparatorMenuItem.Text = "-";
 			// 
 			// pauseServiceMenuItem
 			// 
@@ -551,10 +551,10 @@ namespace SourceWatchCfg
 
 		private void intervalComboBox_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			string strIndex = intervalComboBox.Text;
-			int nMinuteIndex = strIndex.IndexOf("minute");
-			strIndex = strIndex.Substring(0, nMinuteIndex-1);
-			int nMinutes = int.Parse(strIndex);
+			string strInterval = intervalComboBox.Text;
+			int nMinuteIndex = strInterval.IndexOf("minute");
+			strInterval = strInterval.Substring(0, nMinuteIndex-1);
+			int nMinutes = int.Parse(strInterval);
 			Config.Interval = nMinutes * 60;
 			hasChanged = true;
 		}
