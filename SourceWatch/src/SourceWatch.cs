@@ -6,7 +6,6 @@ using Fenrivia.Utility;
 
 namespace SourceWatch
 {
-	using System.ComponentModel;
 	using System.ServiceProcess;
 
 	/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 
 using Fenrivia.Utility;
-using Fenrivia.SourceSafe;
 
 namespace Fenrivia.SourceSafe
 {
